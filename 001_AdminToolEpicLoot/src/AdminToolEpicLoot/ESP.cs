@@ -1,0 +1,343 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace AdminToolEpicLoot
+{
+    public abstract class ESP
+    {
+        public static void Start()
+        {
+        }
+
+        public static void Update()
+        {
+            // The first call always scans, because timer starts at 0. This branch fills the lists;
+            // DisplayGUI only reads them, so a label can point at where an object was up to one
+            // scan ago.
+            bool flag = Time.time >= ESP.timer;
+            if (flag)
+            {
+                // All lists are emptied before the settings are checked, so turning a setting off
+                // leaves its list empty from the next scan on.
+                ESP.charbuff.Clear();
+                ESP.pickablebuff.Clear();
+                ESP.pickableitembuff.Clear();
+                ESP.itemdropbuff.Clear();
+                ESP.rockbuff.Clear();
+                bool flag2 = AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP;
+                if (flag2)
+                {
+                    List<Character> allCharacters = Character.GetAllCharacters();
+                    // Character scanning needs the local player because the local player is
+                    // skipped by ID. If it, the list or the camera is null, nothing is collected
+                    // and the timer is not moved.
+                    bool flag3 = allCharacters != null && Camera.main != null && Player.m_localPlayer != null;
+                    if (flag3)
+                    {
+                        foreach (Character character in allCharacters)
+                        {
+                            float num = Vector3.Distance(Camera.main.transform.position, character.transform.position);
+                            bool flag4 = character.IsPlayer() && ((Player)character).GetPlayerID() == Player.m_localPlayer.GetPlayerID();
+                            if (!flag4)
+                            {
+                                // Anything within 2 units of the camera is left out, both here and
+                                // in every scan below.
+                                bool flag5 = num > 2f;
+                                if (flag5)
+                                {
+                                    ESP.charbuff.Add(character);
+                                }
+                            }
+                        }
+                        // This is the only place the next scan is scheduled. It runs only when
+                        // player or monster ESP is on and the checks above pass; otherwise Update
+                        // rescans on every call.
+                        ESP.timer = Time.time + ESP.timerDelay;
+                    }
+                }
+                bool flag6 = AdminTool.s_showPickableESP;
+                if (flag6)
+                {
+                    // FindObjectsOfType walks every loaded object of the type. The lists are only
+                    // rebuilt when Update scans.
+                    Pickable[] array = UnityEngine.Object.FindObjectsOfType<Pickable>();
+                    bool flag7 = array != null && Camera.main != null;
+                    if (flag7)
+                    {
+                        foreach (Pickable pickable in array)
+                        {
+                            float num2 = Vector3.Distance(Camera.main.transform.position, pickable.transform.position);
+                            bool flag8 = num2 > 2f;
+                            if (flag8)
+                            {
+                                ESP.pickablebuff.Add(pickable);
+                            }
+                        }
+                    }
+                    PickableItem[] array2 = UnityEngine.Object.FindObjectsOfType<PickableItem>();
+                    bool flag9 = array2 != null && Camera.main != null;
+                    if (flag9)
+                    {
+                        foreach (PickableItem item in array2)
+                        {
+                            float num3 = Vector3.Distance(Camera.main.transform.position, item.transform.position);
+                            bool flag10 = num3 > 2f;
+                            if (flag10)
+                            {
+                                ESP.pickableitembuff.Add(item);
+                            }
+                        }
+                    }
+                }
+                bool flag11 = AdminTool.s_showDroppedESP;
+                if (flag11)
+                {
+                    ItemDrop[] array3 = UnityEngine.Object.FindObjectsOfType<ItemDrop>();
+                    bool flag12 = array3 != null && Camera.main != null;
+                    if (flag12)
+                    {
+                        foreach (ItemDrop itemdrop in array3)
+                        {
+                            float num4 = Vector3.Distance(Camera.main.transform.position, itemdrop.transform.position);
+                            bool flag13 = num4 > 2f;
+                            if (flag13)
+                            {
+                                ESP.itemdropbuff.Add(itemdrop);
+                            }
+                        }
+                    }
+                }
+                bool flag14 = AdminTool.s_showDepositESP;
+                if (flag14)
+                {
+                    MineRock5[] array4 = UnityEngine.Object.FindObjectsOfType<MineRock5>();
+                    bool flag15 = array4 != null && Camera.main != null;
+                    if (flag15)
+                    {
+                        foreach (MineRock5 mineRock in array4)
+                        {
+                            float num5 = Vector3.Distance(Camera.main.transform.position, mineRock.transform.position);
+                            bool flag16 = num5 > 2f;
+                            if (flag16)
+                            {
+                                ESP.rockbuff.Add(mineRock);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws from the lists filled in Update. Unity only allows GUI calls inside OnGUI, so call
+        /// this from there.
+        /// </summary>
+        public static void DisplayGUI()
+        {
+            bool flag = Camera.main != null && Player.m_localPlayer != null;
+            if (flag)
+            {
+                Camera camera = Camera.main;
+                // One style is shared by every label in this call, so each group sets textColor
+                // before drawing.
+                GUIStyle guistyle = new GUIStyle(GUI.skin.label);
+                bool flag2 = AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP;
+                if (flag2)
+                {
+                    foreach (Character character in ESP.charbuff)
+                    {
+                        // The list can hold objects destroyed since the last scan. Unity's ==
+                        // reports a destroyed object as null, so those are skipped.
+                        bool flag3 = character != null;
+                        if (flag3)
+                        {
+                            Vector3 vector = camera.WorldToScreenPoint(character.transform.position);
+                            // z is the depth along the camera's view. Points more than 1 unit
+                            // behind the camera are skipped; points up to 1 unit behind are still
+                            // drawn.
+                            bool flag4 = vector.z > -1f;
+                            if (flag4)
+                            {
+                                // Box height is the on-screen gap between the feet and the top
+                                // point. Example: feet at y 300 and top at y 400 gives 100, so the
+                                // box is 65 wide.
+                                float num = Mathf.Abs(camera.WorldToScreenPoint(character.GetTopPoint()).y - vector.y);
+                                // The cast truncates, so 12.9 shows as 12m.
+                                int num2 = (int)Vector3.Distance(camera.transform.position, character.transform.position);
+                                bool flag5 = character.IsPlayer() && AdminTool.s_showPlayerESP;
+                                if (flag5)
+                                {
+                                    string text = ((Player)character).GetPlayerName() + string.Format(" ({0}m)", num2);
+                                    // Screen points count y from the bottom and GUI counts it from
+                                    // the top. Example: with a 1080 tall screen, y 300 becomes
+                                    // 780.
+                                    ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.redTnx, 1f);
+                                    guistyle.normal.textColor = Color.white;
+                                    GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text, guistyle);
+                                }
+                                else
+                                {
+                                    // A player only gets drawn in the branch above. If player ESP
+                                    // is off, a player fails both of these checks and is not
+                                    // drawn.
+                                    bool flag6 = !character.IsPlayer() && !character.IsMonsterFaction() && AdminTool.s_showMonsterESP;
+                                    if (flag6)
+                                    {
+                                        string text2 = character.GetHoverName() + string.Format(" ({0}m)", num2);
+                                        ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.whiteTnx, 1f);
+                                        guistyle.normal.textColor = Color.white;
+                                        GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text2, guistyle);
+                                    }
+                                    else
+                                    {
+                                        // Monster-faction characters get a green box and green
+                                        // text. Other non-players get a white box.
+                                        bool flag7 = !character.IsPlayer() && character.IsMonsterFaction() && AdminTool.s_showMonsterESP;
+                                        if (flag7)
+                                        {
+                                            string text3 = character.GetHoverName() + string.Format(" ({0}m)", num2);
+                                            ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.monsterTnx, 1f);
+                                            guistyle.normal.textColor = Color.green;
+                                            GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text3, guistyle);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                bool flag8 = AdminTool.s_showPickableESP;
+                if (flag8)
+                {
+                    guistyle.normal.textColor = Color.white;
+                    foreach (Pickable pickable in ESP.pickablebuff)
+                    {
+                        bool flag9 = pickable != null;
+                        if (flag9)
+                        {
+                            Vector3 vector2 = camera.WorldToScreenPoint(pickable.transform.position);
+                            bool flag10 = vector2.z > -1f;
+                            if (flag10)
+                            {
+                                int num3 = (int)Vector3.Distance(camera.transform.position, pickable.transform.position);
+                                // Pickable names are passed through Localization. The deposit
+                                // names below are shown without it.
+                                string text4 = string.Format("{0} ({1}m)", Localization.instance.Localize(pickable.GetHoverName()), num3);
+                                GUI.Label(new Rect((float)((int)vector2.x - 5), (float)Screen.height - vector2.y - 5f, 150f, 40f), text4, guistyle);
+                            }
+                        }
+                    }
+                    foreach (PickableItem pickableitem in ESP.pickableitembuff)
+                    {
+                        bool flag11 = pickableitem != null;
+                        if (flag11)
+                        {
+                            Vector3 vector3 = camera.WorldToScreenPoint(pickableitem.transform.position);
+                            bool flag12 = vector3.z > -1f;
+                            if (flag12)
+                            {
+                                int num4 = (int)Vector3.Distance(camera.transform.position, pickableitem.transform.position);
+                                string text5 = string.Format("{0} ({1}m)", Localization.instance.Localize(pickableitem.GetHoverName()), num4);
+                                GUI.Label(new Rect((float)((int)vector3.x - 5), (float)Screen.height - vector3.y - 5f, 150f, 40f), text5, guistyle);
+                            }
+                        }
+                    }
+                }
+                bool flag13 = AdminTool.s_showDroppedESP;
+                if (flag13)
+                {
+                    guistyle.normal.textColor = Color.white;
+                    foreach (ItemDrop itemdrop in ESP.itemdropbuff)
+                    {
+                        bool flag14 = itemdrop != null;
+                        if (flag14)
+                        {
+                            Vector3 vector4 = camera.WorldToScreenPoint(itemdrop.transform.position);
+                            bool flag15 = vector4.z > -1f;
+                            if (flag15)
+                            {
+                                int num5 = (int)Vector3.Distance(camera.transform.position, itemdrop.transform.position);
+                                string text6 = string.Format("{0} ({1}m)", Localization.instance.Localize(itemdrop.GetHoverName()), num5);
+                                GUI.Label(new Rect((float)((int)vector4.x - 5), (float)Screen.height - vector4.y - 5f, 150f, 40f), text6, guistyle);
+                            }
+                        }
+                    }
+                }
+                bool showDepositESP = AdminTool.s_showDepositESP;
+                if (showDepositESP)
+                {
+                    guistyle.normal.textColor = Color.white;
+                    foreach (MineRock5 mineRock in ESP.rockbuff)
+                    {
+                        bool flag16 = mineRock != null;
+                        if (flag16)
+                        {
+                            Vector3 vector5 = camera.WorldToScreenPoint(mineRock.transform.position);
+                            bool flag17 = vector5.z > -1f;
+                            if (flag17)
+                            {
+                                int num6 = (int)Vector3.Distance(camera.transform.position, mineRock.transform.position);
+                                string text7 = string.Format("{0} ({1}m)", mineRock.GetHoverName(), num6);
+                                GUI.Label(new Rect((float)((int)vector5.x - 5), (float)Screen.height - vector5.y - 5f, 150f, 40f), text7, guistyle);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// (x, y) is the bottom centre of the box. Example: x 500, y 780, width 65 and height 100
+        /// give a box from (467.5, 680) to (532.5, 780).
+        /// </summary>
+        private static void Box(float x, float y, float width, float height, Texture2D text, float thickness = 1f)
+        {
+            ESP.RectOutlined(x - width / 2f, y - height, width, height, text, thickness);
+        }
+
+        /// <summary>
+        /// The left and right sides are full height. The top and bottom edges are cut short by one
+        /// thickness at each end, so corners are not drawn twice. A width under 2 × thickness makes
+        /// those edges negative.
+        /// </summary>
+        private static void RectOutlined(float x, float y, float width, float height, Texture2D text, float thickness = 1f)
+        {
+            ESP.RectFilled(x, y, thickness, height, text);
+            ESP.RectFilled(x + thickness, y, width - thickness * 2f, thickness, text);
+            ESP.RectFilled(x + thickness, y + height - thickness, width - thickness * 2f, thickness, text);
+            ESP.RectFilled(x + width - thickness, y, thickness, height, text);
+        }
+
+        private static void RectFilled(float x, float y, float width, float height, Texture2D text)
+        {
+            GUI.DrawTexture(new Rect(x, y, width, height), text);
+        }
+
+        /// <summary>
+        /// These loads run in the static initializer, the first time ESP is touched. They need
+        /// AssetBundleLoader.espAssettb to be ready by then.
+        /// </summary>
+        private static readonly Texture2D redTnx = (Texture2D)AssetBundleLoader.LoadAsset(AssetBundleLoader.espAssettb, "RedTnx");
+
+        private static readonly Texture2D whiteTnx = (Texture2D)AssetBundleLoader.LoadAsset(AssetBundleLoader.espAssettb, "WhiteTnx");
+
+        private static readonly Texture2D monsterTnx = (Texture2D)AssetBundleLoader.LoadAsset(AssetBundleLoader.espAssettb, "greenTnx");
+
+        private static readonly List<Character> charbuff = new List<Character>();
+
+        private static readonly List<Pickable> pickablebuff = new List<Pickable>();
+
+        private static readonly List<PickableItem> pickableitembuff = new List<PickableItem>();
+
+        private static readonly List<ItemDrop> itemdropbuff = new List<ItemDrop>();
+
+        private static readonly List<MineRock5> rockbuff = new List<MineRock5>();
+
+        private static float timer = 0f;
+
+        /// <summary>
+        /// Seconds between scans, counted in Time.time.
+        /// </summary>
+        private static readonly float timerDelay = 2f;
+    }
+}

@@ -1,0 +1,21 @@
+namespace AdminToolEpicLoot.Extensions
+{
+    public static class CharacterExtensions
+    {
+        /// <summary>
+        /// Nothing happens unless IsInstakillDamageNow returns true for this character.
+        /// </summary>
+        public static void WelteraDamage(this Character character, float damage)
+        {
+            bool damageWasInstakill = character.IsInstakillDamageNow();
+            if (!damageWasInstakill)
+            {
+                return;
+            }
+            HitData hitData = new HitData();
+            // Only the plain damage field is set.
+            hitData.m_damage.m_damage = damage;
+            character.Damage(hitData);
+        }
+    }
+}

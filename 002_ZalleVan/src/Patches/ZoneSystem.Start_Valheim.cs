@@ -1,0 +1,22 @@
+using HarmonyLib;
+
+namespace Patches;
+
+/// <summary>
+///     Registers the message RPC on the server.
+/// </summary>
+[HarmonyPatch]
+public abstract partial class RalriNix
+{
+    [HarmonyPatch(typeof(ZoneSystem), nameof(ZoneSystem.Start))]
+    private static void Prefix()
+    {
+        // check if we are server
+        var server = ZNet.m_isServer;
+
+        if (!server) return;
+
+        // register the RPC SendMessage with the ZRoutedRpc instance. Call RPC_SendMessage when invoked.
+        ZRoutedRpc.instance.Register<ZPackage>("RPC_SendMessage", RPC_SendMessage);
+    }
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+namespace ZalleVan;
+
+public abstract class RpcHandlers
+{
+    public static List<ZRpc> _validatedPeers = new();
+
+    public static void RPC_Renberex_AntiCheat_Version(ZRpc rpc, ZPackage pkg)
+    {
+        var rpcVersion = pkg.ReadString();
+
+        if (ZNet.instance.IsServer())
+            Logger.LogWarning($"Version check from client, mod version {rpcVersion}, checking");
+        else
+            Logger.LogWarning($"Version check from server, mod version {rpcVersion}, checking");
+
+        if (rpcVersion != ZalleVan.Version.minimumVersion)
+        {
+            ZalleVan.connectionError = $"Valheim player joined using mod version {rpcVersion}";
+
+            if (ZNet.instance.IsServer())
+            {
+                Logger.LogError(
+                    $"Player {rpc.m_socket.GetHostName()} denied for running invalid ZalleVan Version. Application will exit, bye!");
+                rpc.Invoke("Error", 3);
+            }
+        }
+        else if (!ZNet.instance.IsServer())
+        {
+            Logger.LogWarning("Received the same version from the server!");
+            Logger.LogWarning($"Server mod version {rpcVersion}");
+        }
+        else
+        {
+            Logger.LogWarning($"Peer {rpc.m_socket.GetHostName()} Authenticating");
+            _validatedPeers.Add(rpc);
+        }
+    }
+}
