@@ -3,6 +3,14 @@ namespace AdminToolEpicLoot.Extensions
     public static class CharacterExtensions
     {
         /// <summary>
+        /// True while the admin tool's instakill switch is on.
+        /// </summary>
+        public static bool IsInstakillDamageNow(this Character character)
+        {
+            return AdminTool.s_instakillDamage;
+        }
+
+        /// <summary>
         /// Nothing happens unless IsInstakillDamageNow returns true for this character.
         /// </summary>
         public static void WelteraDamage(this Character character, float damage)
