@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 using HarmonyLib;
 using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
-using Steamworks;
-using LitJSON;
-using UnityEngine.SceneManagement;
 
 namespace ZalleVan
 {
@@ -49,7 +45,7 @@ namespace ZalleVan
             // cannot mark each other as cleared.
             if(sender != ZRoutedRpc.instance.GetServerPeerID()) return;
 
-            ZalleVanPlugin.ZalleVanLogger.LogInfo("Anticheat Admin Check Confirmed!");
+            ZalleVan.logger.LogInfo("Anticheat Admin Check Confirmed!");
             
             Chat.m_instance.AddString("[Server]", " ZalleVan Server Confirmed!", Talker.Type.Normal);
 
@@ -57,13 +53,13 @@ namespace ZalleVan
         }
         public static void RPC_EventTestConnectionAntiCheat(long sender, ZPackage pkg)
         {
-            ZalleVanPlugin.ZalleVanLogger.LogInfo("Retrieved Test Connection Response from Client!");
+            ZalleVan.logger.LogInfo("Retrieved Test Connection Response from Client!");
         }
         public static void RPC_ModEventAntiCheatBypass(long sender, ZPackage pkg)
         {
             if(sender != ZRoutedRpc.instance.GetServerPeerID()) return;
 
-            ZalleVanPlugin.ZalleVanLogger.LogInfo("Anticheat Client Check Confirmed!");
+            ZalleVan.logger.LogInfo("Anticheat Client Check Confirmed!");
             
             Chat.m_instance.AddString("[Server]", " ZalleVan Server Confirmed!", Talker.Type.Normal);
 
@@ -71,7 +67,7 @@ namespace ZalleVan
         }
         public static void RPC_EventLoadedDLLS(long sender, ZPackage pkg)
         {
-            ZalleVanPlugin.ZalleVanLogger.LogInfo("Loaded DLLs (ADMIN)");
+            ZalleVan.logger.LogInfo("Loaded DLLs (ADMIN)");
             
             if(sender != ZRoutedRpc.instance.GetServerPeerID()) return;
 

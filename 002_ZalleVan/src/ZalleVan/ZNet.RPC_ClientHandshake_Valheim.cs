@@ -11,30 +11,31 @@ public abstract class RpcHandlers
         var rpcVersion = pkg.ReadString();
 
         if (ZNet.instance.IsServer())
-            Logger.LogWarning($"Version check from client, mod version {rpcVersion}, checking");
+            ZalleVan.logger.LogWarning($"Version check from client, mod version {rpcVersion}, checking");
         else
-            Logger.LogWarning($"Version check from server, mod version {rpcVersion}, checking");
+            ZalleVan.logger.LogWarning($"Version check from server, mod version {rpcVersion}, checking");
 
-        if (rpcVersion != ZalleVan.Version.minimumVersion)
+        if (rpcVersion != ZalleVan.version)
         {
             ZalleVan.connectionError = $"Valheim player joined using mod version {rpcVersion}";
 
             if (ZNet.instance.IsServer())
             {
-                Logger.LogError(
+                ZalleVan.logger.LogError(
                     $"Player {rpc.m_socket.GetHostName()} denied for running invalid ZalleVan Version. Application will exit, bye!");
                 rpc.Invoke("Error", 3);
             }
         }
         else if (!ZNet.instance.IsServer())
         {
-            Logger.LogWarning("Received the same version from the server!");
-            Logger.LogWarning($"Server mod version {rpcVersion}");
+            ZalleVan.logger.LogWarning("Received the same version from the server!");
+            ZalleVan.logger.LogWarning($"Server mod version {rpcVersion}");
         }
         else
         {
-            Logger.LogWarning($"Peer {rpc.m_socket.GetHostName()} Authenticating");
+            ZalleVan.logger.LogWarning($"Peer {rpc.m_socket.GetHostName()} Authenticating");
             _validatedPeers.Add(rpc);
         }
     }
 }
+

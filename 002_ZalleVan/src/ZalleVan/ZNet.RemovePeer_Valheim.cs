@@ -14,7 +14,7 @@ public abstract class RemoveDisconnectedPeerFromVerified
 
         if (isServer)
         {
-            Logger.LogWarning(
+            ZalleVan.logger.LogWarning(
                 $"Player {peer.m_rpc.m_socket.GetHostName()} disconnected and was removed from the validated peers");
             RpcHandlers._validatedPeers.Remove(peer.m_rpc);
         }

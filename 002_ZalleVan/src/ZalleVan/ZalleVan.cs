@@ -88,6 +88,7 @@ namespace ZalleVan
         }
         private void Awake()
         {
+            logger = Logger;
             Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), null);
             // When hideUI is true the periodic scan in LateUpdate may run and the notice stays
             // hidden. When it is false nothing is scanned and OnGUI draws the notice.
