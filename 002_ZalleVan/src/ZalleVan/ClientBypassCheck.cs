@@ -13,6 +13,31 @@ namespace ZalleVan
     public class ClientBypassCheck
     {
         /// <summary>
+        /// When the zone system starts on a client (any game but a dedicated server), registers each RPC_
+        /// handler here under its own name and sends the server the requests. Runs after the server's
+        /// prefix, so a hosting player's server answers them.
+        /// </summary>
+        [HarmonyPatch(typeof(ZoneSystem), nameof(ZoneSystem.Start))]
+        private static void Postfix()
+        {
+            if (ZNet.instance.IsDedicated()) return;
+
+            foreach (var method in typeof(ClientBypassCheck).GetMethods().Where(m => m.Name.StartsWith("RPC_")))
+            {
+                ZRoutedRpc.instance.Register(method.Name, method.CreateDelegate<Action<long, ZPackage>>());
+            }
+
+            long server = ZRoutedRpc.instance.GetServerPeerID();
+            ZRoutedRpc.instance.InvokeRoutedRPC(server, nameof(RPC_AdminRequestAntiCheatBypass), new ZPackage());
+            ZRoutedRpc.instance.InvokeRoutedRPC(server, nameof(RPC_ModRequestAntiCheatBypass), new ZPackage());
+            ZRoutedRpc.instance.InvokeRoutedRPC(server, nameof(RPC_RequestTestConnectionAntiCheat), new ZPackage());
+            ZPackage dlls = new ZPackage();
+            dlls.Write(ZalleVan.clientFoundDLLs.Count);
+            ZalleVan.clientFoundDLLs.ForEach(dlls.Write);
+            ZRoutedRpc.instance.InvokeRoutedRPC(server, nameof(RPC_RequestLoadedDLLS), dlls);
+        }
+
+        /// <summary>
         /// Request handlers take no action on the client; only the event handlers below respond.
         /// </summary>
         public static void RPC_AdminRequestAntiCheatBypass(long sender, ZPackage pkg)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using HarmonyLib;
 
 namespace ZalleVan;
 
@@ -39,3 +40,17 @@ public abstract class RpcHandlers
     }
 }
 
+/// <summary>
+///     When a peer connects, registers the version check on its connection and sends it the own version.
+/// </summary>
+[HarmonyPatch(typeof(ZNet), nameof(ZNet.OnNewConnection))]
+public abstract class RegisterVersionCheck
+{
+    private static void Prefix(ZNetPeer peer)
+    {
+        peer.m_rpc.Register<ZPackage>(nameof(RpcHandlers.RPC_Renberex_AntiCheat_Version), RpcHandlers.RPC_Renberex_AntiCheat_Version);
+        var pkg = new ZPackage();
+        pkg.Write(ZalleVan.version);
+        peer.m_rpc.Invoke(nameof(RpcHandlers.RPC_Renberex_AntiCheat_Version), pkg);
+    }
+}
