@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
+using Mono.Cecil;
 using UnityEngine;
 using Xunit;
 using ZalleVan;
@@ -109,6 +112,16 @@ namespace Security.Tests
             StartZoneSystem();
             Assert.True(ZalleVan.ZalleVan.bannedDLL);
             Assert.Equal(CheatDll.ToLower(), ZalleVan.ZalleVan.dllUsed);
+        }
+
+        [Fact]
+        public void AttributeWalkStopsAtABaseThatDoesNotResolve()
+        {
+            ModuleDefinition module = ModuleDefinition.CreateModule("Plugins", ModuleKind.Dll);
+            TypeDefinition plugin = new TypeDefinition("Plugins", "Plugin", Mono.Cecil.TypeAttributes.Public, new TypeReference("Plugins", "Missing", module, module));
+            object found = typeof(ZalleVan.ZalleVan).GetMethod("GetCustomAttributes", BindingFlags.NonPublic | BindingFlags.Static)
+                .MakeGenericMethod(typeof(BepInEx.BepInPlugin)).Invoke(null, new object[] { plugin, true });
+            Assert.Empty((IEnumerable<CustomAttribute>)found);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace ZalleVan
                 // Resolve can return null when the base type's assembly is not found. The loop
                 // then stops without reading that base.
                 typeDefinition = ((baseType != null) ? baseType.Resolve() : null);
-                if (!inherit || ((typeDefinition != null) ? typeDefinition.FullName : null) == "System.Object")
+                if (!inherit || typeDefinition == null || typeDefinition.FullName == "System.Object")
                 {
                     break;
                 }
