@@ -152,10 +152,9 @@ namespace AdminToolEpicLoot
                         if (flag3)
                         {
                             Vector3 vector = camera.WorldToScreenPoint(character.transform.position);
-                            // z is the depth along the camera's view. Points more than 1 unit
-                            // behind the camera are skipped; points up to 1 unit behind are still
-                            // drawn.
-                            bool flag4 = vector.z > -1f;
+                            // z is the depth along the camera's view. Points on or behind the
+                            // camera plane are skipped.
+                            bool flag4 = vector.z > 0f;
                             if (flag4)
                             {
                                 // Box height is the on-screen gap between the feet and the top
@@ -216,7 +215,7 @@ namespace AdminToolEpicLoot
                         if (flag9)
                         {
                             Vector3 vector2 = camera.WorldToScreenPoint(pickable.transform.position);
-                            bool flag10 = vector2.z > -1f;
+                            bool flag10 = vector2.z > 0f;
                             if (flag10)
                             {
                                 int num3 = (int)Vector3.Distance(camera.transform.position, pickable.transform.position);
@@ -233,7 +232,7 @@ namespace AdminToolEpicLoot
                         if (flag11)
                         {
                             Vector3 vector3 = camera.WorldToScreenPoint(pickableitem.transform.position);
-                            bool flag12 = vector3.z > -1f;
+                            bool flag12 = vector3.z > 0f;
                             if (flag12)
                             {
                                 int num4 = (int)Vector3.Distance(camera.transform.position, pickableitem.transform.position);
@@ -253,7 +252,7 @@ namespace AdminToolEpicLoot
                         if (flag14)
                         {
                             Vector3 vector4 = camera.WorldToScreenPoint(itemdrop.transform.position);
-                            bool flag15 = vector4.z > -1f;
+                            bool flag15 = vector4.z > 0f;
                             if (flag15)
                             {
                                 int num5 = (int)Vector3.Distance(camera.transform.position, itemdrop.transform.position);
@@ -273,7 +272,7 @@ namespace AdminToolEpicLoot
                         if (flag16)
                         {
                             Vector3 vector5 = camera.WorldToScreenPoint(mineRock.transform.position);
-                            bool flag17 = vector5.z > -1f;
+                            bool flag17 = vector5.z > 0f;
                             if (flag17)
                             {
                                 int num6 = (int)Vector3.Distance(camera.transform.position, mineRock.transform.position);
