@@ -6,7 +6,7 @@ namespace Patches;
 ///     Registers the message RPC and the answers to the client's requests on the server.
 /// </summary>
 [HarmonyPatch]
-public abstract partial class RalriNix
+public abstract partial class ServerBypassCheck
 {
     [HarmonyPatch(typeof(ZoneSystem), nameof(ZoneSystem.Start))]
     private static void Prefix()

@@ -13,7 +13,7 @@ namespace Patches;
 /// <summary>
 ///     The server side: the clients' reports, and the answers to the requests that ClientBypassCheck sends.
 /// </summary>
-public abstract partial class RalriNix
+public abstract partial class ServerBypassCheck
 {
     private static readonly HttpClient webhookClient = new();
 
