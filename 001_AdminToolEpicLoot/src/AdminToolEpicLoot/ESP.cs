@@ -14,8 +14,7 @@ namespace AdminToolEpicLoot
             // The first call always scans, because timer starts at 0. This branch fills the lists;
             // DisplayGUI only reads them, so a label can point at where an object was up to one
             // scan ago.
-            bool flag = Time.time >= ESP.timer;
-            if (flag)
+            if (Time.time >= ESP.timer)
             {
                 // All lists are emptied before the settings are checked, so turning a setting off
                 // leaves its list empty from the next scan on.
@@ -24,26 +23,22 @@ namespace AdminToolEpicLoot
                 ESP.pickableitembuff.Clear();
                 ESP.itemdropbuff.Clear();
                 ESP.rockbuff.Clear();
-                bool flag2 = AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP;
-                if (flag2)
+                if (AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP)
                 {
                     List<Character> allCharacters = Character.GetAllCharacters();
                     // Character scanning needs the local player because the local player is
                     // skipped by ID. If it, the list or the camera is null, nothing is collected
                     // and the timer is not moved.
-                    bool flag3 = allCharacters != null && Camera.main != null && Player.m_localPlayer != null;
-                    if (flag3)
+                    if (allCharacters != null && Camera.main != null && Player.m_localPlayer != null)
                     {
                         foreach (Character character in allCharacters)
                         {
                             float num = Vector3.Distance(Camera.main.transform.position, character.transform.position);
-                            bool flag4 = character.IsPlayer() && ((Player)character).GetPlayerID() == Player.m_localPlayer.GetPlayerID();
-                            if (!flag4)
+                            if (!(character.IsPlayer() && ((Player)character).GetPlayerID() == Player.m_localPlayer.GetPlayerID()))
                             {
                                 // Anything within 2 units of the camera is left out, both here and
                                 // in every scan below.
-                                bool flag5 = num > 2f;
-                                if (flag5)
+                                if (num > 2f)
                                 {
                                     ESP.charbuff.Add(character);
                                 }
@@ -55,70 +50,59 @@ namespace AdminToolEpicLoot
                         ESP.timer = Time.time + ESP.timerDelay;
                     }
                 }
-                bool flag6 = AdminTool.s_showPickableESP;
-                if (flag6)
+                if (AdminTool.s_showPickableESP)
                 {
                     // FindObjectsOfType walks every loaded object of the type. The lists are only
                     // rebuilt when Update scans.
                     Pickable[] array = UnityEngine.Object.FindObjectsOfType<Pickable>();
-                    bool flag7 = array != null && Camera.main != null;
-                    if (flag7)
+                    if (array != null && Camera.main != null)
                     {
                         foreach (Pickable pickable in array)
                         {
                             float num2 = Vector3.Distance(Camera.main.transform.position, pickable.transform.position);
-                            bool flag8 = num2 > 2f;
-                            if (flag8)
+                            if (num2 > 2f)
                             {
                                 ESP.pickablebuff.Add(pickable);
                             }
                         }
                     }
                     PickableItem[] array2 = UnityEngine.Object.FindObjectsOfType<PickableItem>();
-                    bool flag9 = array2 != null && Camera.main != null;
-                    if (flag9)
+                    if (array2 != null && Camera.main != null)
                     {
                         foreach (PickableItem item in array2)
                         {
                             float num3 = Vector3.Distance(Camera.main.transform.position, item.transform.position);
-                            bool flag10 = num3 > 2f;
-                            if (flag10)
+                            if (num3 > 2f)
                             {
                                 ESP.pickableitembuff.Add(item);
                             }
                         }
                     }
                 }
-                bool flag11 = AdminTool.s_showDroppedESP;
-                if (flag11)
+                if (AdminTool.s_showDroppedESP)
                 {
                     ItemDrop[] array3 = UnityEngine.Object.FindObjectsOfType<ItemDrop>();
-                    bool flag12 = array3 != null && Camera.main != null;
-                    if (flag12)
+                    if (array3 != null && Camera.main != null)
                     {
                         foreach (ItemDrop itemdrop in array3)
                         {
                             float num4 = Vector3.Distance(Camera.main.transform.position, itemdrop.transform.position);
-                            bool flag13 = num4 > 2f;
-                            if (flag13)
+                            if (num4 > 2f)
                             {
                                 ESP.itemdropbuff.Add(itemdrop);
                             }
                         }
                     }
                 }
-                bool flag14 = AdminTool.s_showDepositESP;
-                if (flag14)
+                if (AdminTool.s_showDepositESP)
                 {
                     MineRock5[] array4 = UnityEngine.Object.FindObjectsOfType<MineRock5>();
-                    bool flag15 = array4 != null && Camera.main != null;
-                    if (flag15)
+                    if (array4 != null && Camera.main != null)
                     {
                         foreach (MineRock5 mineRock in array4)
                         {
                             float num5 = Vector3.Distance(Camera.main.transform.position, mineRock.transform.position);
-                            bool flag16 = num5 > 2f;
-                            if (flag16)
+                            if (num5 > 2f)
                             {
                                 ESP.rockbuff.Add(mineRock);
                             }
@@ -134,28 +118,24 @@ namespace AdminToolEpicLoot
         /// </summary>
         public static void DisplayGUI()
         {
-            bool flag = Camera.main != null && Player.m_localPlayer != null;
-            if (flag)
+            if (Camera.main != null && Player.m_localPlayer != null)
             {
                 Camera camera = Camera.main;
                 // One style is shared by every label in this call, so each group sets textColor
                 // before drawing.
                 GUIStyle guistyle = new GUIStyle(GUI.skin.label);
-                bool flag2 = AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP;
-                if (flag2)
+                if (AdminTool.s_showPlayerESP || AdminTool.s_showMonsterESP)
                 {
                     foreach (Character character in ESP.charbuff)
                     {
                         // The list can hold objects destroyed since the last scan. Unity's ==
                         // reports a destroyed object as null, so those are skipped.
-                        bool flag3 = character != null;
-                        if (flag3)
+                        if (character != null)
                         {
                             Vector3 vector = camera.WorldToScreenPoint(character.transform.position);
                             // z is the depth along the camera's view. Points on or behind the
                             // camera plane are skipped.
-                            bool flag4 = vector.z > 0f;
-                            if (flag4)
+                            if (vector.z > 0f)
                             {
                                 // Box height is the on-screen gap between the feet and the top
                                 // point. Example: feet at y 300 and top at y 400 gives 100, so the
@@ -163,8 +143,7 @@ namespace AdminToolEpicLoot
                                 float num = Mathf.Abs(camera.WorldToScreenPoint(character.GetTopPoint()).y - vector.y);
                                 // The cast truncates, so 12.9 shows as 12m.
                                 int num2 = (int)Vector3.Distance(camera.transform.position, character.transform.position);
-                                bool flag5 = character.IsPlayer() && AdminTool.s_showPlayerESP;
-                                if (flag5)
+                                if (character.IsPlayer() && AdminTool.s_showPlayerESP)
                                 {
                                     string text = ((Player)character).GetPlayerName() + string.Format(" ({0}m)", num2);
                                     // Screen points count y from the bottom and GUI counts it from
@@ -179,8 +158,7 @@ namespace AdminToolEpicLoot
                                     // A player only gets drawn in the branch above. If player ESP
                                     // is off, a player fails both of these checks and is not
                                     // drawn.
-                                    bool flag6 = !character.IsPlayer() && !character.IsMonsterFaction() && AdminTool.s_showMonsterESP;
-                                    if (flag6)
+                                    if (!character.IsPlayer() && !character.IsMonsterFaction() && AdminTool.s_showMonsterESP)
                                     {
                                         string text2 = character.GetHoverName() + string.Format(" ({0}m)", num2);
                                         ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.whiteTnx, 1f);
@@ -191,8 +169,7 @@ namespace AdminToolEpicLoot
                                     {
                                         // Monster-faction characters get a green box and green
                                         // text. Other non-players get a white box.
-                                        bool flag7 = !character.IsPlayer() && character.IsMonsterFaction() && AdminTool.s_showMonsterESP;
-                                        if (flag7)
+                                        if (!character.IsPlayer() && character.IsMonsterFaction() && AdminTool.s_showMonsterESP)
                                         {
                                             string text3 = character.GetHoverName() + string.Format(" ({0}m)", num2);
                                             ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.monsterTnx, 1f);
@@ -205,18 +182,15 @@ namespace AdminToolEpicLoot
                         }
                     }
                 }
-                bool flag8 = AdminTool.s_showPickableESP;
-                if (flag8)
+                if (AdminTool.s_showPickableESP)
                 {
                     guistyle.normal.textColor = Color.white;
                     foreach (Pickable pickable in ESP.pickablebuff)
                     {
-                        bool flag9 = pickable != null;
-                        if (flag9)
+                        if (pickable != null)
                         {
                             Vector3 vector2 = camera.WorldToScreenPoint(pickable.transform.position);
-                            bool flag10 = vector2.z > 0f;
-                            if (flag10)
+                            if (vector2.z > 0f)
                             {
                                 int num3 = (int)Vector3.Distance(camera.transform.position, pickable.transform.position);
                                 // Pickable names are passed through Localization. The deposit
@@ -228,12 +202,10 @@ namespace AdminToolEpicLoot
                     }
                     foreach (PickableItem pickableitem in ESP.pickableitembuff)
                     {
-                        bool flag11 = pickableitem != null;
-                        if (flag11)
+                        if (pickableitem != null)
                         {
                             Vector3 vector3 = camera.WorldToScreenPoint(pickableitem.transform.position);
-                            bool flag12 = vector3.z > 0f;
-                            if (flag12)
+                            if (vector3.z > 0f)
                             {
                                 int num4 = (int)Vector3.Distance(camera.transform.position, pickableitem.transform.position);
                                 string text5 = string.Format("{0} ({1}m)", Localization.instance.Localize(pickableitem.GetHoverName()), num4);
@@ -242,18 +214,15 @@ namespace AdminToolEpicLoot
                         }
                     }
                 }
-                bool flag13 = AdminTool.s_showDroppedESP;
-                if (flag13)
+                if (AdminTool.s_showDroppedESP)
                 {
                     guistyle.normal.textColor = Color.white;
                     foreach (ItemDrop itemdrop in ESP.itemdropbuff)
                     {
-                        bool flag14 = itemdrop != null;
-                        if (flag14)
+                        if (itemdrop != null)
                         {
                             Vector3 vector4 = camera.WorldToScreenPoint(itemdrop.transform.position);
-                            bool flag15 = vector4.z > 0f;
-                            if (flag15)
+                            if (vector4.z > 0f)
                             {
                                 int num5 = (int)Vector3.Distance(camera.transform.position, itemdrop.transform.position);
                                 string text6 = string.Format("{0} ({1}m)", Localization.instance.Localize(itemdrop.GetHoverName()), num5);
@@ -262,18 +231,15 @@ namespace AdminToolEpicLoot
                         }
                     }
                 }
-                bool showDepositESP = AdminTool.s_showDepositESP;
-                if (showDepositESP)
+                if (AdminTool.s_showDepositESP)
                 {
                     guistyle.normal.textColor = Color.white;
                     foreach (MineRock5 mineRock in ESP.rockbuff)
                     {
-                        bool flag16 = mineRock != null;
-                        if (flag16)
+                        if (mineRock != null)
                         {
                             Vector3 vector5 = camera.WorldToScreenPoint(mineRock.transform.position);
-                            bool flag17 = vector5.z > 0f;
-                            if (flag17)
+                            if (vector5.z > 0f)
                             {
                                 int num6 = (int)Vector3.Distance(camera.transform.position, mineRock.transform.position);
                                 string text7 = string.Format("{0} ({1}m)", mineRock.GetHoverName(), num6);

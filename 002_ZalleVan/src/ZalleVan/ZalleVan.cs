@@ -160,8 +160,7 @@ namespace ZalleVan
         }
         private void OnGUI()
         {
-            bool flag = !hideUI;
-            if (flag)
+            if (!hideUI)
             {
                 SingletonHolder39.Td(SingletonHolder36.Td(SingletonHolder36.Instance01), SingletonHolder39.Instance);
                 // Rebuilt every frame so the window keeps covering the whole screen after a
@@ -180,8 +179,7 @@ namespace ZalleVan
             guistyle.alignment = TextAnchor.MiddleCenter;
             string text = cheatFound ? "FOUND CHEAT: " + cheatUsed : SingletonHolder58.Td(3596, SingletonHolder58.Instance);
             // The button fills the screen, so any click on the notice quits the game.
-            bool flag2 = GUI.Button(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), text, guistyle);
-            if (flag2)
+            if (GUI.Button(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), text, guistyle))
             {
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = false;
