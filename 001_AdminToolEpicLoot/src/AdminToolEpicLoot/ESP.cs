@@ -33,12 +33,12 @@ namespace AdminToolEpicLoot
                     {
                         foreach (Character character in allCharacters)
                         {
-                            float num = Vector3.Distance(Camera.main.transform.position, character.transform.position);
+                            float distance = Vector3.Distance(Camera.main.transform.position, character.transform.position);
                             if (!(character.IsPlayer() && ((Player)character).GetPlayerID() == Player.m_localPlayer.GetPlayerID()))
                             {
                                 // Anything within 2 units of the camera is left out, both here and
                                 // in every scan below.
-                                if (num > 2f)
+                                if (distance > 2f)
                                 {
                                     ESP.charbuff.Add(character);
                                 }
@@ -54,25 +54,25 @@ namespace AdminToolEpicLoot
                 {
                     // FindObjectsOfType walks every loaded object of the type. The lists are only
                     // rebuilt when Update scans.
-                    Pickable[] array = UnityEngine.Object.FindObjectsOfType<Pickable>();
-                    if (array != null && Camera.main != null)
+                    Pickable[] pickables = UnityEngine.Object.FindObjectsOfType<Pickable>();
+                    if (pickables != null && Camera.main != null)
                     {
-                        foreach (Pickable pickable in array)
+                        foreach (Pickable pickable in pickables)
                         {
-                            float num2 = Vector3.Distance(Camera.main.transform.position, pickable.transform.position);
-                            if (num2 > 2f)
+                            float distance = Vector3.Distance(Camera.main.transform.position, pickable.transform.position);
+                            if (distance > 2f)
                             {
                                 ESP.pickablebuff.Add(pickable);
                             }
                         }
                     }
-                    PickableItem[] array2 = UnityEngine.Object.FindObjectsOfType<PickableItem>();
-                    if (array2 != null && Camera.main != null)
+                    PickableItem[] pickableItems = UnityEngine.Object.FindObjectsOfType<PickableItem>();
+                    if (pickableItems != null && Camera.main != null)
                     {
-                        foreach (PickableItem item in array2)
+                        foreach (PickableItem item in pickableItems)
                         {
-                            float num3 = Vector3.Distance(Camera.main.transform.position, item.transform.position);
-                            if (num3 > 2f)
+                            float distance = Vector3.Distance(Camera.main.transform.position, item.transform.position);
+                            if (distance > 2f)
                             {
                                 ESP.pickableitembuff.Add(item);
                             }
@@ -81,13 +81,13 @@ namespace AdminToolEpicLoot
                 }
                 if (AdminTool.s_showDroppedESP)
                 {
-                    ItemDrop[] array3 = UnityEngine.Object.FindObjectsOfType<ItemDrop>();
-                    if (array3 != null && Camera.main != null)
+                    ItemDrop[] itemDrops = UnityEngine.Object.FindObjectsOfType<ItemDrop>();
+                    if (itemDrops != null && Camera.main != null)
                     {
-                        foreach (ItemDrop itemdrop in array3)
+                        foreach (ItemDrop itemdrop in itemDrops)
                         {
-                            float num4 = Vector3.Distance(Camera.main.transform.position, itemdrop.transform.position);
-                            if (num4 > 2f)
+                            float distance = Vector3.Distance(Camera.main.transform.position, itemdrop.transform.position);
+                            if (distance > 2f)
                             {
                                 ESP.itemdropbuff.Add(itemdrop);
                             }
@@ -96,13 +96,13 @@ namespace AdminToolEpicLoot
                 }
                 if (AdminTool.s_showDepositESP)
                 {
-                    MineRock5[] array4 = UnityEngine.Object.FindObjectsOfType<MineRock5>();
-                    if (array4 != null && Camera.main != null)
+                    MineRock5[] mineRocks = UnityEngine.Object.FindObjectsOfType<MineRock5>();
+                    if (mineRocks != null && Camera.main != null)
                     {
-                        foreach (MineRock5 mineRock in array4)
+                        foreach (MineRock5 mineRock in mineRocks)
                         {
-                            float num5 = Vector3.Distance(Camera.main.transform.position, mineRock.transform.position);
-                            if (num5 > 2f)
+                            float distance = Vector3.Distance(Camera.main.transform.position, mineRock.transform.position);
+                            if (distance > 2f)
                             {
                                 ESP.rockbuff.Add(mineRock);
                             }
@@ -132,26 +132,26 @@ namespace AdminToolEpicLoot
                         // reports a destroyed object as null, so those are skipped.
                         if (character != null)
                         {
-                            Vector3 vector = camera.WorldToScreenPoint(character.transform.position);
+                            Vector3 screenPoint = camera.WorldToScreenPoint(character.transform.position);
                             // z is the depth along the camera's view. Points on or behind the
                             // camera plane are skipped.
-                            if (vector.z > 0f)
+                            if (screenPoint.z > 0f)
                             {
                                 // Box height is the on-screen gap between the feet and the top
                                 // point. Example: feet at y 300 and top at y 400 gives 100, so the
                                 // box is 65 wide.
-                                float num = Mathf.Abs(camera.WorldToScreenPoint(character.GetTopPoint()).y - vector.y);
+                                float height = Mathf.Abs(camera.WorldToScreenPoint(character.GetTopPoint()).y - screenPoint.y);
                                 // The cast truncates, so 12.9 shows as 12m.
-                                int num2 = (int)Vector3.Distance(camera.transform.position, character.transform.position);
+                                int distance = (int)Vector3.Distance(camera.transform.position, character.transform.position);
                                 if (character.IsPlayer() && AdminTool.s_showPlayerESP)
                                 {
-                                    string text = ((Player)character).GetPlayerName() + string.Format(" ({0}m)", num2);
+                                    string label = ((Player)character).GetPlayerName() + string.Format(" ({0}m)", distance);
                                     // Screen points count y from the bottom and GUI counts it from
                                     // the top. Example: with a 1080 tall screen, y 300 becomes
                                     // 780.
-                                    ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.redTnx, 1f);
+                                    ESP.Box(screenPoint.x, (float)Screen.height - screenPoint.y, height * 0.65f, height, ESP.redTnx, 1f);
                                     guistyle.normal.textColor = Color.white;
-                                    GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text, guistyle);
+                                    GUI.Label(new Rect((float)((int)screenPoint.x - 10), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                                 }
                                 else
                                 {
@@ -160,10 +160,10 @@ namespace AdminToolEpicLoot
                                     // drawn.
                                     if (!character.IsPlayer() && !character.IsMonsterFaction() && AdminTool.s_showMonsterESP)
                                     {
-                                        string text2 = character.GetHoverName() + string.Format(" ({0}m)", num2);
-                                        ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.whiteTnx, 1f);
+                                        string label = character.GetHoverName() + string.Format(" ({0}m)", distance);
+                                        ESP.Box(screenPoint.x, (float)Screen.height - screenPoint.y, height * 0.65f, height, ESP.whiteTnx, 1f);
                                         guistyle.normal.textColor = Color.white;
-                                        GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text2, guistyle);
+                                        GUI.Label(new Rect((float)((int)screenPoint.x - 10), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                                     }
                                     else
                                     {
@@ -171,10 +171,10 @@ namespace AdminToolEpicLoot
                                         // text. Other non-players get a white box.
                                         if (!character.IsPlayer() && character.IsMonsterFaction() && AdminTool.s_showMonsterESP)
                                         {
-                                            string text3 = character.GetHoverName() + string.Format(" ({0}m)", num2);
-                                            ESP.Box(vector.x, (float)Screen.height - vector.y, num * 0.65f, num, ESP.monsterTnx, 1f);
+                                            string label = character.GetHoverName() + string.Format(" ({0}m)", distance);
+                                            ESP.Box(screenPoint.x, (float)Screen.height - screenPoint.y, height * 0.65f, height, ESP.monsterTnx, 1f);
                                             guistyle.normal.textColor = Color.green;
-                                            GUI.Label(new Rect((float)((int)vector.x - 10), (float)Screen.height - vector.y - 5f, 150f, 40f), text3, guistyle);
+                                            GUI.Label(new Rect((float)((int)screenPoint.x - 10), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                                         }
                                     }
                                 }
@@ -189,14 +189,14 @@ namespace AdminToolEpicLoot
                     {
                         if (pickable != null)
                         {
-                            Vector3 vector2 = camera.WorldToScreenPoint(pickable.transform.position);
-                            if (vector2.z > 0f)
+                            Vector3 screenPoint = camera.WorldToScreenPoint(pickable.transform.position);
+                            if (screenPoint.z > 0f)
                             {
-                                int num3 = (int)Vector3.Distance(camera.transform.position, pickable.transform.position);
+                                int distance = (int)Vector3.Distance(camera.transform.position, pickable.transform.position);
                                 // Pickable names are passed through Localization. The deposit
                                 // names below are shown without it.
-                                string text4 = string.Format("{0} ({1}m)", Localization.instance.Localize(pickable.GetHoverName()), num3);
-                                GUI.Label(new Rect((float)((int)vector2.x - 5), (float)Screen.height - vector2.y - 5f, 150f, 40f), text4, guistyle);
+                                string label = string.Format("{0} ({1}m)", Localization.instance.Localize(pickable.GetHoverName()), distance);
+                                GUI.Label(new Rect((float)((int)screenPoint.x - 5), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                             }
                         }
                     }
@@ -204,12 +204,12 @@ namespace AdminToolEpicLoot
                     {
                         if (pickableitem != null)
                         {
-                            Vector3 vector3 = camera.WorldToScreenPoint(pickableitem.transform.position);
-                            if (vector3.z > 0f)
+                            Vector3 screenPoint = camera.WorldToScreenPoint(pickableitem.transform.position);
+                            if (screenPoint.z > 0f)
                             {
-                                int num4 = (int)Vector3.Distance(camera.transform.position, pickableitem.transform.position);
-                                string text5 = string.Format("{0} ({1}m)", Localization.instance.Localize(pickableitem.GetHoverName()), num4);
-                                GUI.Label(new Rect((float)((int)vector3.x - 5), (float)Screen.height - vector3.y - 5f, 150f, 40f), text5, guistyle);
+                                int distance = (int)Vector3.Distance(camera.transform.position, pickableitem.transform.position);
+                                string label = string.Format("{0} ({1}m)", Localization.instance.Localize(pickableitem.GetHoverName()), distance);
+                                GUI.Label(new Rect((float)((int)screenPoint.x - 5), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                             }
                         }
                     }
@@ -221,12 +221,12 @@ namespace AdminToolEpicLoot
                     {
                         if (itemdrop != null)
                         {
-                            Vector3 vector4 = camera.WorldToScreenPoint(itemdrop.transform.position);
-                            if (vector4.z > 0f)
+                            Vector3 screenPoint = camera.WorldToScreenPoint(itemdrop.transform.position);
+                            if (screenPoint.z > 0f)
                             {
-                                int num5 = (int)Vector3.Distance(camera.transform.position, itemdrop.transform.position);
-                                string text6 = string.Format("{0} ({1}m)", Localization.instance.Localize(itemdrop.GetHoverName()), num5);
-                                GUI.Label(new Rect((float)((int)vector4.x - 5), (float)Screen.height - vector4.y - 5f, 150f, 40f), text6, guistyle);
+                                int distance = (int)Vector3.Distance(camera.transform.position, itemdrop.transform.position);
+                                string label = string.Format("{0} ({1}m)", Localization.instance.Localize(itemdrop.GetHoverName()), distance);
+                                GUI.Label(new Rect((float)((int)screenPoint.x - 5), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                             }
                         }
                     }
@@ -238,12 +238,12 @@ namespace AdminToolEpicLoot
                     {
                         if (mineRock != null)
                         {
-                            Vector3 vector5 = camera.WorldToScreenPoint(mineRock.transform.position);
-                            if (vector5.z > 0f)
+                            Vector3 screenPoint = camera.WorldToScreenPoint(mineRock.transform.position);
+                            if (screenPoint.z > 0f)
                             {
-                                int num6 = (int)Vector3.Distance(camera.transform.position, mineRock.transform.position);
-                                string text7 = string.Format("{0} ({1}m)", mineRock.GetHoverName(), num6);
-                                GUI.Label(new Rect((float)((int)vector5.x - 5), (float)Screen.height - vector5.y - 5f, 150f, 40f), text7, guistyle);
+                                int distance = (int)Vector3.Distance(camera.transform.position, mineRock.transform.position);
+                                string label = string.Format("{0} ({1}m)", mineRock.GetHoverName(), distance);
+                                GUI.Label(new Rect((float)((int)screenPoint.x - 5), (float)Screen.height - screenPoint.y - 5f, 150f, 40f), label, guistyle);
                             }
                         }
                     }
@@ -255,9 +255,9 @@ namespace AdminToolEpicLoot
         /// (x, y) is the bottom centre of the box. Example: x 500, y 780, width 65 and height 100
         /// give a box from (467.5, 680) to (532.5, 780).
         /// </summary>
-        private static void Box(float x, float y, float width, float height, Texture2D text, float thickness = 1f)
+        private static void Box(float x, float y, float width, float height, Texture2D texture, float thickness = 1f)
         {
-            ESP.RectOutlined(x - width / 2f, y - height, width, height, text, thickness);
+            ESP.RectOutlined(x - width / 2f, y - height, width, height, texture, thickness);
         }
 
         /// <summary>
@@ -265,17 +265,17 @@ namespace AdminToolEpicLoot
         /// thickness at each end, so corners are not drawn twice. A width under 2 × thickness makes
         /// those edges negative.
         /// </summary>
-        private static void RectOutlined(float x, float y, float width, float height, Texture2D text, float thickness = 1f)
+        private static void RectOutlined(float x, float y, float width, float height, Texture2D texture, float thickness = 1f)
         {
-            ESP.RectFilled(x, y, thickness, height, text);
-            ESP.RectFilled(x + thickness, y, width - thickness * 2f, thickness, text);
-            ESP.RectFilled(x + thickness, y + height - thickness, width - thickness * 2f, thickness, text);
-            ESP.RectFilled(x + width - thickness, y, thickness, height, text);
+            ESP.RectFilled(x, y, thickness, height, texture);
+            ESP.RectFilled(x + thickness, y, width - thickness * 2f, thickness, texture);
+            ESP.RectFilled(x + thickness, y + height - thickness, width - thickness * 2f, thickness, texture);
+            ESP.RectFilled(x + width - thickness, y, thickness, height, texture);
         }
 
-        private static void RectFilled(float x, float y, float width, float height, Texture2D text)
+        private static void RectFilled(float x, float y, float width, float height, Texture2D texture)
         {
-            GUI.DrawTexture(new Rect(x, y, width, height), text);
+            GUI.DrawTexture(new Rect(x, y, width, height), texture);
         }
 
         /// <summary>
