@@ -33,7 +33,7 @@ namespace ZalleVan
         public static string dllUsed = SingletonHolder58.Td(5398, SingletonHolder58.Instance);
         public static string cheatUsed = "";
         public static List<string> listDLL = new List<string>();
-        private static List<string> pluginMD5s = new List<string>();
+        private static List<string> dllPaths = new List<string>();
         public static List<string> clientFoundDLLs = new List<string>();
         private static Rect MacroWindow = new Rect(0f, 0f, (float)Screen.width, (float)Screen.height);
         private static string uinput = "";
@@ -79,8 +79,7 @@ namespace ZalleVan
                 {
                     using (StreamReader streamReader = new StreamReader(stream))     //Create a new stream reader
                     {
-                        string text = streamReader.ReadToEnd();
-                        result = text;
+                        result = streamReader.ReadToEnd();
                     }
                 }
             }
@@ -95,10 +94,9 @@ namespace ZalleVan
             hideUI = SingletonHolder80.Td(SingletonHolder80.Instance);
             if (hideUI)
             {   //Find all .DLLs attached to the game
-                pluginMD5s = Directory.GetFiles(Application.persistentDataPath, "*.dll", SearchOption.AllDirectories).ToList();
-                foreach (string item in pluginMD5s)
+                dllPaths = Directory.GetFiles(Application.persistentDataPath, "*.dll", SearchOption.AllDirectories).ToList();
+                foreach (string path in dllPaths)
                 {   //Keep only the file name of the .DLL and add it to the list
-                    string path = item.ToString();
                     // If no separator is found, LastIndexOf gives -1, so start becomes 0 and the
                     // whole path is kept as the name.
                     int start = path.LastIndexOf(SingletonHolder58.Td(686, SingletonHolder58.Instance)) + 1;
@@ -139,15 +137,15 @@ namespace ZalleVan
             // never overwritten. AppendAllText creates the file.
             if (!File.Exists(Application.persistentDataPath + SingletonHolder58.Td(722, SingletonHolder58.Instance) + modbypassFileName)) //If the mod bypass file does not exist
             {
-                File.AppendAllText((Application.persistentDataPath + SingletonHolder58.Td(722, SingletonHolder58.Instance) + modbypassFileName).ToString(), SingletonHolder58.Td(754, SingletonHolder58.Instance)); //Create the mod bypass file
+                File.AppendAllText(Application.persistentDataPath + SingletonHolder58.Td(722, SingletonHolder58.Instance) + modbypassFileName, SingletonHolder58.Td(754, SingletonHolder58.Instance)); //Create the mod bypass file
             }
             if (!File.Exists(Application.persistentDataPath + "/ZalleVan" + "/KeyList.txt"))
             {
-                File.AppendAllText((Application.persistentDataPath + "/ZalleVan" + "/KeyList.txt").ToString(), SingletonHolder58.Td(958, SingletonHolder58.Instance));
+                File.AppendAllText(Application.persistentDataPath + "/ZalleVan" + "/KeyList.txt", SingletonHolder58.Td(958, SingletonHolder58.Instance));
             }
             if (!File.Exists(Application.persistentDataPath + "/ZalleVan" + "/WebhookURL.txt"))
             {
-                File.AppendAllText((Application.persistentDataPath + "/ZalleVan" + "/WebhookURL.txt").ToString(), SingletonHolder58.Td(3400, SingletonHolder58.Instance));
+                File.AppendAllText(Application.persistentDataPath + "/ZalleVan" + "/WebhookURL.txt", SingletonHolder58.Td(3400, SingletonHolder58.Instance));
             }
             // Entries are lowercased so later matching against lowercased names ignores case. Both
             // lists are reread every frame, so file edits take effect without a restart.
@@ -166,7 +164,7 @@ namespace ZalleVan
                 // Rebuilt every frame so the window keeps covering the whole screen after a
                 // resolution change.
                 MacroWindow = new Rect(0f, 0f, (float)Screen.width, (float)Screen.height);
-                MacroWindow = GUI.Window(432712245, MacroWindow, new GUI.WindowFunction(this.GUIBUILDER), "");
+                MacroWindow = GUI.Window(432712245, MacroWindow, GUIBUILDER, "");
             }
         }
         private void GUIBUILDER(int windowId)
@@ -200,16 +198,16 @@ namespace ZalleVan
             }
             //Get all required variables
             ZPackage zpackage = new ZPackage();
-            string arg = Player.m_localPlayer.GetPlayerName();
-            long num = Player.m_localPlayer.GetPlayerID();
+            string playerName = Player.m_localPlayer.GetPlayerName();
+            long playerId = Player.m_localPlayer.GetPlayerID();
             string world = ZNet.m_world.m_name.ToString();
             // Builds "name-ZalleVan-id-ZalleVan-world" followed directly by s, with no separator
             // before s. For example, player Ann with ID 42 in world Meadows gives
             // "Ann-ZalleVan-42-ZalleVan-Meadows" + s.
             string text = string.Concat(new string[]
             {
-                arg,
-                "-ZalleVan-" + num,
+                playerName,
+                "-ZalleVan-" + playerId,
                 "-ZalleVan-",
                 world,
                 s
@@ -289,7 +287,7 @@ namespace ZalleVan
                         MSG(SingletonHolder58.Td(4042, SingletonHolder58.Instance) + dllUsed);
                         detected = true;
                     }
-                    else if (!dllUsed.ToString().ToLower().Contains(SingletonHolder58.Td(4106, SingletonHolder58.Instance)) && modbypassedUser)
+                    else if (!dllUsed.ToLower().Contains(SingletonHolder58.Td(4106, SingletonHolder58.Instance)) && modbypassedUser)
                     {
                         cheatUsed = dllUsed;
                         MSG(SingletonHolder58.Td(4126, SingletonHolder58.Instance) + dllUsed);
